@@ -36,6 +36,86 @@ public partial class ExposeWindow : Window, IDisposable
 	private Brush m_brBackOk;
 	private List<NumberControl> m_lNumbers;
 
+	public ExposeWindow()
+	{
+		InitializeComponent();
+
+		m_brBorderNumber = Brushes.White;
+		m_brBackNumber = new SolidColorBrush(Color.FromArgb(160, 30, 60, 120));
+		m_brBorderOk = Brushes.LightGreen;
+		m_brBackOk = new SolidColorBrush(Color.FromArgb(160, 30, 120, 60));
+		m_lNumbers = new List<NumberControl>();
+		m_oGrid = new Canvas();
+		Content = m_oGrid;
+
+		// The handle must exist before the first Show: OnTriggerShow posts WM_PAINT to it and
+		// OnRendering uses the animator and m_hwndSource on the next frames.
+		m_oHandle = new WindowInteropHelper(this).EnsureHandle();
+		m_hwndSource = HwndSource.FromHwnd(m_oHandle);
+		m_hWndProc = new HwndSourceHook(WndProc);
+		m_hwndSource.AddHook(m_hWndProc);
+
+		bool bDwmEnabled;
+		DwmIsCompositionEnabled(out bDwmEnabled);
+		DwmEnabled = bDwmEnabled;
+
+		CompositionTarget.Rendering += new EventHandler(OnRendering);
+
+		// Kept in its field, so the animator's pointer to it stays valid.
+		m_onAnimEnd = OnExposingEnd;
+		unsafe
+		{
+			m_oAnimator = ExposeAnimator_Create(m_oHandle, m_onAnimEnd);
+		}
+	}
+
+	/// <summary>
+	/// Keeps DwmEnabled current when desktop composition is turned on or off.
+	/// </summary>
+	private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+	{
+		// WM_DWMCOMPOSITIONCHANGED
+		if (msg == 0x031E)
+		{
+			bool bDwmEnabled;
+			DwmIsCompositionEnabled(out bDwmEnabled);
+			DwmEnabled = bDwmEnabled;
+
+			if (DwmEnabledChanged != null)
+			{
+				DwmEnabledChanged(this, EventArgs.Empty);
+			}
+		}
+		return IntPtr.Zero;
+	}
+
+	/// <summary>
+	/// Starts the way back when an expose runs and is not already ending. Before the window data
+	/// is loaded there is nothing to move back, so the expose ends at once.
+	/// </summary>
+	private void AbortExposing()
+	{
+		if (m_bExposing == false ||
+			m_bExposeEnding)
+		{
+			return;
+		}
+
+
+		if (m_bStartExposePending)
+		{
+			OnExposingEnd();
+			return;
+		}
+
+		m_bExposeEnding = true;
+
+		unsafe
+		{
+			ExposeAnimator_Abort(m_oAnimator);
+		}
+	}
+
 	public TriggerManager TriggerManager
 	{
 		set
@@ -146,18 +226,21 @@ public partial class ExposeWindow : Window, IDisposable
 	}
 
 	/// <summary>
-	/// Clears both expose flags and resets the published state (no windows, focus -1) before
-	/// hiding, so a later show trigger is accepted again.
+	/// Clears both expose flags, the number tiles and the published state (no windows, focus -1)
+	/// before hiding, so a later show trigger is accepted again.
 	/// </summary>
 	private void OnExposingEnd()
 	{
 		m_bExposeEnding = false;
 		m_bExposing = false;
+		m_bShowNumbers = false;
+		m_oGrid.Children.Clear();
+		m_lNumbers.Clear();
 
 
 		TriggerManager oTriggerManager = m_oTriggerManager;
 
-		oTriggerManager.ExposeState = ExposeState.Hidden;
+		oTriggerManager.ExposeState = ExposeState.Idle;
 		oTriggerManager.WindowCount = 0;
 		oTriggerManager.FocusedWindow = -1;
 
@@ -285,7 +368,7 @@ public partial class ExposeWindow : Window, IDisposable
 
 		TriggerManager oTriggerManager = m_oTriggerManager;
 
-		oTriggerManager.ExposeState = ExposeState.ExposingWithNumbers;
+		oTriggerManager.ExposeState = ExposeState.Numbers;
 		oTriggerManager.FocusedWindow = -1;
 
 
