@@ -339,7 +339,7 @@ public partial class ExposeWindow
 			ExposeAnimator_UnregisterThumbnails(oAnimator);
 			oAnimator->m_nState = 0;
 
-			if (oAnimator->m_nFocus >= 0 && oAnimator->m_nFocus < (int)oWindowsList->size())
+			if (oAnimator->m_nFocus >= 0)
 			{
 				SetForegroundWindow((*(WindowRecord**)oWindowsList->at((uint)oAnimator->m_nFocus))->m_hWnd);
 			}
@@ -434,6 +434,5 @@ public partial class ExposeWindow
 	{
 		ExposeAnimator_UnregisterThumbnails(oAnimator);
 		oAnimator->m_oWindowsList.free();
-		oAnimator->m_nState = 0;
 	}
 }
