@@ -27,9 +27,9 @@ namespace GlobalTriggers.Tests
         }
 
         [Fact]
-        public void EnumeratingAValueYieldsTheMembersWhoseBitsOverlapIt()
+        public void EnumeratingAValueYieldsTheMembersWhoseBitsAreAllSetInIt()
         {
-            Assert.Equal(new[] { Bits.One, Bits.Four, Bits.Six }, new EnumEnumerator<Bits>((Bits)5).ToArray());
+            Assert.Equal(new[] { Bits.One, Bits.Four }, new EnumEnumerator<Bits>((Bits)5).ToArray());
         }
 
         [Fact]

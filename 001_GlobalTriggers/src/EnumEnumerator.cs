@@ -79,9 +79,9 @@ namespace GlobalTriggers
 
                 foreach (int item in values)
                 {
-                    // Zero members never match, and a member matches if any of its bits overlap,
-                    // so selected 5 with members 1, 2, 4 and 6 yields 1, 4 and 6.
-                    if ((item & selected) != 0)
+                    // Zero members never match, and a member matches only if all of its bits are
+                    // set, so selected 5 with members 1, 2, 4 and 6 yields 1 and 4.
+                    if (item != 0 && (item & selected) == item)
                     {
                         yield return (T)Enum.ToObject(typeof(T), item);
                     }

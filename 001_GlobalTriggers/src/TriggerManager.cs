@@ -177,9 +177,8 @@ namespace GlobalTriggers
 
         static System.Reflection.Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
-            // Keeps the simple name before the first comma, e.g. "Foo, Version=..., Culture=..."
-            // gives "Foo". A name with no comma makes IndexOf return -1 and Substring throw.
-            string strAssemblyName = args.Name.Substring(0, args.Name.IndexOf(','));
+            // Keeps the simple name, e.g. "Foo, Version=..., Culture=..." or "Foo" gives "Foo".
+            string strAssemblyName = new System.Reflection.AssemblyName(args.Name).Name;
             string strPath;
             // The folder is relative to the current directory, not the executable's folder, so the
             // result depends on where the process was started. A .dll is tried before an .exe.
@@ -191,10 +190,8 @@ namespace GlobalTriggers
             {
                 return System.Reflection.Assembly.LoadFile(strPath);
             }
-            // Throwing here ends the resolve attempt and propagates out of the load that triggered
-            // it.
-            throw new InvalidOperationException(
-                    string.Format("The referenced assembly \"{0}\" is not in the same directory as the tested assembly", args.Name));
+            // Not a plug-in: null lets the load that triggered it fail or fall back as usual.
+            return null;
         }
 
         #region IXmlSerializable Membres

@@ -30,6 +30,7 @@ public class CLimitSingleInstance : IDisposable
 			// returned even when the mutex already existed.
 			m_dwLastError = (UInt32)Marshal.GetLastWin32Error();
 		}
+		Marshal.FreeCoTaskMem(ptrMutexName);
 	}
 
 	private unsafe void CloseMutex()
