@@ -2,4 +2,4 @@ internal delegate void voiddelegate();
 /// <summary>
 /// Callback shape for global input hooks, taking code, wParam and lParam.
 /// </summary>
-internal delegate int hooktriger(int code, uint wParam, int lParam);
+internal delegate int hooktrigger(int code, uint wParam, int lParam);

@@ -17,8 +17,7 @@ namespace GlobalTriggers
         {
             InitializeComponent();
 
-            // TriggerKey is never assigned in this class, so reading AllPossibleValues here throws
-            // unless m_Key is set first.
+            // TriggerKey keeps its default value here; AllPossibleValues depends only on the type.
             ComboBox.ItemsSource = TriggerKey.AllPossibleValues;
         }
 

@@ -29,7 +29,7 @@ namespace GlobalTriggers
         /// <summary>
         /// Member variable for Manager property.
         /// </summary>
-        private TriggerManager m_oManger;
+        private TriggerManager m_oManager;
         /// <summary>
         /// Member variable for Hooks property.
         /// </summary>
@@ -117,7 +117,7 @@ namespace GlobalTriggers
         {
             get
             {
-                return m_oManger.ExposeState;
+                return m_oManager.ExposeState;
             }
         }
 
@@ -129,7 +129,7 @@ namespace GlobalTriggers
         {
             get
             {
-                return m_oManger.WindowCount;
+                return m_oManager.WindowCount;
             }
         }
 
@@ -141,7 +141,7 @@ namespace GlobalTriggers
         {
             get
             {
-                return m_oManger.FocusedWindow;
+                return m_oManager.FocusedWindow;
 
             }
         }
@@ -357,18 +357,18 @@ namespace GlobalTriggers
         {
             get
             {
-                return m_oManger;
+                return m_oManager;
             }
             set
             {
-                m_oManger = value;
+                m_oManager = value;
             }
         }
 
         // Event Helpers
 
         /// <summary>
-        /// Raises the show event to activate behaviors linked to <see cref="ExposeState.Exposed"/>.
+        /// Raises the show event to activate behaviors linked to <see cref="ExposeState.Exposing"/>.
         /// </summary>
         /// <param name="args">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         protected void DoShowExpose(System.EventArgs args)
@@ -381,7 +381,7 @@ namespace GlobalTriggers
         }
 
         /// <summary>
-        /// Raises the hide event to activate behaviors linked to <see cref="ExposeState.Normal"/>.
+        /// Raises the hide event to activate behaviors linked to <see cref="ExposeState.Idle"/>.
         /// </summary>
         /// <param name="args">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         protected void DoHideExpose(System.EventArgs args)
