@@ -25,18 +25,16 @@ public struct NativeWindowHandle
 }
 
 /// <summary>
-/// One exposed window. Explicit offsets keep the tile at byte 72, where OnTriggerShowNumbers
-/// reads it, whatever the pointer size.
+/// One exposed window.
 /// </summary>
-[StructLayout(LayoutKind.Explicit)]
 public struct WindowRecord
 {
-	[FieldOffset(0)] public IntPtr m_hWnd;
-	[FieldOffset(8)] public IntPtr m_hThumbnail;
+	public IntPtr m_hWnd;
+	public IntPtr m_hThumbnail;
 	// The window's place on the screen, where its thumbnail starts and ends.
-	[FieldOffset(16)] public tagRECT m_rcWindow;
+	public tagRECT m_rcWindow;
 	// Its cell in the grid.
-	[FieldOffset(72)] public tagRECT m_rcTile;
+	public tagRECT m_rcTile;
 }
 
 /// <summary>

@@ -123,20 +123,17 @@ public partial class ExposeWindow : Window, IDisposable
 			// Replacing the manager stops, unhooks and disposes the previous one before wiring the
 			// new one, so the old manager's events never reach this window. Assigning null only
 			// detaches.
-			TriggerManager oTriggerManager = m_oTriggerManager;
-
-
-			if (oTriggerManager != null)
+			if (m_oTriggerManager != null)
 			{
-				oTriggerManager.Stop();
-				oTriggerManager.Show -= new EventHandler(OnTriggerShow);
-				oTriggerManager.Hide -= new EventHandler(OnTriggerHide);
-				oTriggerManager.ShowNumbers -= new EventHandler(OnTriggerShowNumbers);
-				oTriggerManager.HideNumbers -= new EventHandler(OnTriggerHideNumbers);
-				oTriggerManager.FocusNumber -= new EventHandler<NumberEventArgs>(OnTriggerFocusNumber);
-				oTriggerManager.SelectNumber -= new EventHandler<NumberEventArgs>(OnTriggerSelectNumber);
+				m_oTriggerManager.Stop();
+				m_oTriggerManager.Show -= new EventHandler(OnTriggerShow);
+				m_oTriggerManager.Hide -= new EventHandler(OnTriggerHide);
+				m_oTriggerManager.ShowNumbers -= new EventHandler(OnTriggerShowNumbers);
+				m_oTriggerManager.HideNumbers -= new EventHandler(OnTriggerHideNumbers);
+				m_oTriggerManager.FocusNumber -= new EventHandler<NumberEventArgs>(OnTriggerFocusNumber);
+				m_oTriggerManager.SelectNumber -= new EventHandler<NumberEventArgs>(OnTriggerSelectNumber);
 
-				oTriggerManager.Dispose();
+				m_oTriggerManager.Dispose();
 			}
 
 
@@ -164,21 +161,17 @@ public partial class ExposeWindow : Window, IDisposable
 		{
 			if (m_oAnimator != null)
 			{
-				ExposeAnimator* oAnimator = m_oAnimator;
-				ExposeAnimator_Finalize(oAnimator);
-				delete(oAnimator);
+				ExposeAnimator_Finalize(m_oAnimator);
+				delete(m_oAnimator);
 
 				m_oAnimator = null;
 			}
 		}
 
 
-		TriggerManager oTriggerManager = m_oTriggerManager;
-
-
-		if (oTriggerManager != null)
+		if (m_oTriggerManager != null)
 		{
-			oTriggerManager.Stop();
+			m_oTriggerManager.Stop();
 		}
 	}
 
@@ -238,11 +231,9 @@ public partial class ExposeWindow : Window, IDisposable
 		m_lNumbers.Clear();
 
 
-		TriggerManager oTriggerManager = m_oTriggerManager;
-
-		oTriggerManager.ExposeState = ExposeState.Idle;
-		oTriggerManager.WindowCount = 0;
-		oTriggerManager.FocusedWindow = -1;
+		m_oTriggerManager.ExposeState = ExposeState.Idle;
+		m_oTriggerManager.WindowCount = 0;
+		m_oTriggerManager.FocusedWindow = -1;
 
 
 		// Hide goes through the dispatcher so it runs on the window's thread.
@@ -276,11 +267,10 @@ public partial class ExposeWindow : Window, IDisposable
 		{
 			unsafe
 			{
-				ExposeAnimator* oAnimator = m_oAnimator;
-				ExposeAnimator_loadData(oAnimator);
+				ExposeAnimator_loadData(m_oAnimator);
 
 				// Store windows count before expose is over and it's too late
-				m_oTriggerManager.WindowCount = (int)oAnimator->m_oWindowsList.size();
+				m_oTriggerManager.WindowCount = (int)m_oAnimator->m_oWindowsList.size();
 			}
 
 			m_bStartExposePending = false;
@@ -320,9 +310,7 @@ public partial class ExposeWindow : Window, IDisposable
 		m_bExposing = true;
 
 
-		TriggerManager oTriggerManager = m_oTriggerManager;
-
-		oTriggerManager.ExposeState = ExposeState.Exposing;
+		m_oTriggerManager.ExposeState = ExposeState.Exposing;
 	}
 
 	private void OnTriggerHide(object sender, EventArgs e)
@@ -366,18 +354,15 @@ public partial class ExposeWindow : Window, IDisposable
 
 		m_bShowNumbers = true;
 
-		TriggerManager oTriggerManager = m_oTriggerManager;
-
-		oTriggerManager.ExposeState = ExposeState.Numbers;
-		oTriggerManager.FocusedWindow = -1;
+		m_oTriggerManager.ExposeState = ExposeState.Numbers;
+		m_oTriggerManager.FocusedWindow = -1;
 
 
 		// Show control's numbers
 
 		unsafe
 		{
-			ExposeAnimator* oAnimator = m_oAnimator;
-			WindowBuffer* oWindowsList = &oAnimator->m_oWindowsList;
+			WindowBuffer* oWindowsList = &m_oAnimator->m_oWindowsList;
 
 			m_oGrid.Children.Clear();
 			m_lNumbers.Clear();
@@ -387,8 +372,8 @@ public partial class ExposeWindow : Window, IDisposable
 			// focus events use.
 			for (int i = 0; i < (int)oWindowsList->size(); i++)
 			{
-				byte* pWindow = *(byte**)oWindowsList->at((uint)i);
-				tagRECT* ptagRECT = (tagRECT*)(pWindow + 72);
+				WindowRecord* pWindow = *(WindowRecord**)oWindowsList->at((uint)i);
+				tagRECT* ptagRECT = &pWindow->m_rcTile;
 
 				NumberControl oNumber = new NumberControl();
 				oNumber.Background = m_brBackNumber;
@@ -432,9 +417,7 @@ public partial class ExposeWindow : Window, IDisposable
 
 		m_bShowNumbers = false;
 
-		TriggerManager oTriggerManager = m_oTriggerManager;
-
-		oTriggerManager.ExposeState = ExposeState.Exposing;
+		m_oTriggerManager.ExposeState = ExposeState.Exposing;
 
 
 		// Clear numbers
@@ -498,9 +481,7 @@ public partial class ExposeWindow : Window, IDisposable
 
 		m_bShowNumbers = false;
 
-		TriggerManager oTriggerManager = m_oTriggerManager;
-
-		oTriggerManager.ExposeState = ExposeState.Exposing;
+		m_oTriggerManager.ExposeState = ExposeState.Exposing;
 
 
 		// Remove each control in grid
